@@ -1,0 +1,7 @@
+namespace BRARETEC.Data
+{
+    /// <summary>
+    /// Reports the number of commands waiting in the database queue.
+    /// </summary>
+    public delegate void DataBaseCommandQueueChanged(DataBase db, int queuecount);
+}

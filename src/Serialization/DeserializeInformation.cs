@@ -1,0 +1,7 @@
+namespace BRARETEC.Serialization
+{
+    internal class DeserializeInformation
+    {
+        public DeserializeDelegate Del { get; set; }
+    }
+}

@@ -1,0 +1,8 @@
+namespace BRARETEC.Serialization
+{
+	public enum SerializedFormat
+	{
+		Binary,
+		Document
+	}
+}
