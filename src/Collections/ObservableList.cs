@@ -16,7 +16,7 @@ namespace BRARETEC.Collections
 {
     [Serializable, ComVisible(false)]
     [DebuggerDisplay("Count = {Count}")]
-    public class ObservableList<T> : SimpleBindableBase, IDisposable, IList<T>, IList, IReadOnlyList<T>, INotifyCollectionChanged
+    public class ObservableList<T> : SimpleBindableBase, IDisposable, IList<T>, IList, IReadOnlyList<T>, INotifyCollectionChanged, INotifyPropertyChanged
     {
         #region Declarations
         [NonSerialized]
@@ -445,8 +445,8 @@ namespace BRARETEC.Collections
 
         /// <summary>
         /// A Count change is raised first. Listeners are called by the same per-thread rules as
-        /// CollectionChanged, except that a DispatcherObject target on another thread gets a plain
-        /// Reset args instead of e.
+        /// CollectionChanged, except that a DispatcherObject target on another thread gets a
+        /// parameterized Reset args without item or values instead of e.
         /// </summary>
         public void OnCollectionChangedParamterized(NotifyCollectionChangedParameterizedEventArgs e)
         {
@@ -460,7 +460,7 @@ namespace BRARETEC.Collections
                     var currentDispatcher = Application.Current.Dispatcher;
                     foreach (Delegate k in eh.GetInvocationList())
                     {
-                        var nh = (NotifyCollectionChangedEventHandler)k;
+                        var nh = (NotifyCollectionChangedParameterizedEventHandler)k;
                         if (nh.Target is ISynchronizeInvoke isync && isync.InvokeRequired)
                         {
                             try
@@ -490,7 +490,7 @@ namespace BRARETEC.Collections
                                         {
                                             try
                                             {
-                                                var ex = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
+                                                var ex = new NotifyCollectionChangedParameterizedEventArgs(NotifyCollectionChangedAction.Reset, null, null, null, null);
                                                 nh(this, ex);
                                             }
                                             catch (Exception er)
@@ -560,6 +560,7 @@ namespace BRARETEC.Collections
         {
             OnCollectionChanged(new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset));
         }
+        private new void OnPropertyChanged(string propertyName) => OnPropertyChanged(new PropertyChangedEventArgs(propertyName));
         private void OnPropertyChanged(PropertyChangedEventArgs e)
         {
             var eh = PropertyChanged;

@@ -3,11 +3,9 @@ using System.Collections.Generic;
 using System.IO;
 using System.IO.Compression;
 using System.Linq;
-using BRARETEC.Clipboard;
 using BRARETEC.Exceptions;
 
 namespace BRARETEC.Compression {
-    public delegate byte[] CompressionDelegate(Stream s);
 
     public class Compression {
 

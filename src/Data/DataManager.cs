@@ -9,7 +9,6 @@ using System.Data.OleDb;
 using System.Data.SqlClient;
 using System.Linq;
 using MySql.Data.MySqlClient;
-using BRARETEC.Clipboard;
 using BRARETEC.Collections;
 using BRARETEC.Exceptions;
 using BRARETEC.Logging;

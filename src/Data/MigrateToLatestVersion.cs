@@ -21,6 +21,14 @@ namespace BRARETEC.Data {
             _config = conf;
         }
 
+        /// <summary>
+        /// Migrates with the configuration made by the constructor, so the settings' database is
+        /// the one migrated.
+        /// </summary>
+        public override void InitializeDatabase(TContext context) {
+            new DbMigrator(_config).Update();
+        }
+
     }
 
 }

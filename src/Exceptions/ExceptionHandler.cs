@@ -55,6 +55,11 @@ namespace BRARETEC.Exceptions
 				Application.Current.DispatcherUnhandledException -= Current_DispatcherUnhandledException;
 		}
 
+		public static void HandleException(Exception ex, string info)
+		{
+			ExceptionHandler.HandleException(ex, info, null);
+		}
+
 		public static void HandleException(Exception ex, string info, object owner)
 		{
 			// if not attached nothing happens..

@@ -49,10 +49,12 @@ namespace BRARETEC.SportTime
                 Time = CurrentTimeTenths
             };
 
-            // BeginInvoke runs the handlers on thread pool threads without waiting for them, so
-            // handlers must not rely on the timer thread or on call order. BeginInvoke on a
-            // delegate is not supported on .NET Core and later.
-            CurrentTimeTenthsChanged?.BeginInvoke(null, eventArgs, null, null);
+            // BeginInvoke runs each handler on a thread pool thread without waiting for it, so
+            // handlers must not rely on the timer thread or on call order. BeginInvoke needs a
+            // delegate with a single target, hence one call per handler of the invocation list.
+            // BeginInvoke on a delegate is not supported on .NET Core and later.
+            foreach (EventHandler<SportTimeChangedEventArgs> handler in CurrentTimeTenthsChanged?.GetInvocationList() ?? new Delegate[0])
+                handler.BeginInvoke(null, eventArgs, null, null);
         }
 
         protected void OnCurrentTimeSecondsChanged()
@@ -62,7 +64,8 @@ namespace BRARETEC.SportTime
                 Time = CurrentTimeSeconds
             };
 
-            CurrentTimeSecondsChanged?.BeginInvoke(null, eventArgs, null, null);
+            foreach (EventHandler<SportTimeChangedEventArgs> handler in CurrentTimeSecondsChanged?.GetInvocationList() ?? new Delegate[0])
+                handler.BeginInvoke(null, eventArgs, null, null);
         }
 
         /// <summary>
