@@ -20,17 +20,18 @@ namespace BRARETEC.Collections
             base.Add(key, value);
             if(CollectionChanged != null)
             {
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add));
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Add, new KeyValuePair<TKey, TValue>(key, value)));
             }
         }
 
 
         new public void Remove(TKey obj)
         {
+            TryGetValue(obj, out TValue value);
             base.Remove(obj) ;
             if (CollectionChanged != null)
             {
-                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove));
+                CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new KeyValuePair<TKey, TValue>(obj, value)));
             }
         }
 
