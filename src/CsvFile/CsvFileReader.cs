@@ -64,6 +64,7 @@ namespace BRARETEC.CsvFile {
                 } else if (c == Delimiter) {
                     columns.Add(field.ToString());
                     field.Clear();
+                    fieldStart = true;
                     continue;
                 } else if (IsLineBreak(c)) {
                     ReadLineBreak(c);
