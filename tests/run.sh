@@ -27,4 +27,12 @@ GRANT ALL ON braretec_test.* TO 'braretec'@'127.0.0.1';
 SQL
 
 export BRARETEC_TEST_DB="${BRARETEC_TEST_DB:-Server=127.0.0.1;Port=3306;Database=braretec_test;User Id=braretec;Password=braretec}"
-dotnet test tests/BRARETEC.Tests
+out=$(mktemp)
+status=0
+dotnet test tests/BRARETEC.Tests 2>&1 | tee "$out" || status=$?
+summary=$(grep -Eo 'Failed: +[0-9]+, Passed: +[0-9]+' "$out" | tail -n 1 || true)
+if [ -n "$summary" ]; then
+  read -r failed passed <<<"$(echo "$summary" | grep -Eo '[0-9]+' | tr '\n' ' ')"
+  echo "tests: $passed passed, $failed failed"
+fi
+exit $status
