@@ -84,10 +84,7 @@ namespace BRARETEC.Data {
         /// Gives -1 on failure.
         /// </summary>
         public int ExecuteNonQuery(DbCommand cmd) {
-            return Run(() => {
-                cmd.Connection = _connection;
-                return cmd.ExecuteNonQuery();
-            }, -1, "ExecuteNonQuery");
+            return Run(() => AttachCommand(cmd).ExecuteNonQuery(), -1, "ExecuteNonQuery");
         }
 
         /// <summary>
@@ -95,20 +92,14 @@ namespace BRARETEC.Data {
         /// failure.
         /// </summary>
         public DbDataReader ExecuteReader(DbCommand cmd) {
-            return Run(() => {
-                cmd.Connection = _connection;
-                return cmd.ExecuteReader();
-            }, null, "ExecuteReader");
+            return Run(() => AttachCommand(cmd).ExecuteReader(), null, "ExecuteReader");
         }
 
         /// <summary>
         /// Gives null on failure.
         /// </summary>
         public object ExecuteScalar(DbCommand cmd) {
-            return Run(() => {
-                cmd.Connection = _connection;
-                return cmd.ExecuteScalar();
-            }, null, "ExecuteScalar");
+            return Run(() => AttachCommand(cmd).ExecuteScalar(), null, "ExecuteScalar");
         }
 
         /// <summary>
@@ -131,12 +122,20 @@ namespace BRARETEC.Data {
         }
 
         /// <summary>
+        /// Points the command at this database's connection.
+        /// </summary>
+        private DbCommand AttachCommand(DbCommand cmd) {
+            cmd.Connection = _connection;
+            return cmd;
+        }
+
+        /// <summary>
         /// Points the adapter's commands at this database's connection.
         /// </summary>
         private DbDataAdapter AttachAdapter(DbDataAdapter da) {
             foreach (DbCommand cmd in new[] { da.SelectCommand, da.InsertCommand, da.UpdateCommand, da.DeleteCommand }) {
                 if (cmd != null) {
-                    cmd.Connection = _connection;
+                    AttachCommand(cmd);
                 }
             }
             return da;
