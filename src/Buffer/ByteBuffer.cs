@@ -50,6 +50,8 @@ namespace BRARETEC.Buffer {
             int segmentstart = 0, segmentend = 0;
             bool found = false;
             foreach (int i in s) {
+                // A match that starts inside the signature just cut off is no new signature.
+                if (i < segmentstart) continue;
                 byte[] v = null;
                 if (Settings.CutOffSignature) v = GetBufferSequence(_buffer, segmentstart, i - segmentstart);
                 else v = GetBufferSequence(_buffer, segmentstart, i + Settings.Signature.Count() - segmentstart);

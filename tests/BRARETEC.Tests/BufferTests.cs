@@ -42,6 +42,15 @@ namespace BRARETEC.Tests
         }
 
         [Fact]
+        public void OverlappingSignatureOccurrenceStartsNoNewFrame()
+        {
+            var buffer = new ByteBuffer(EndSettings(true));
+            var frames = Receive(buffer, 1, 9, 9, 9, 5, 9, 9);
+            Assert.Equal(new[] { new byte[] { 1 }, new byte[] { 9, 5 } }, frames);
+            Assert.Empty(buffer.Buffer);
+        }
+
+        [Fact]
         public void SignatureSplitAcrossTwoReceivesIsFound()
         {
             var buffer = new ByteBuffer(EndSettings(true));
