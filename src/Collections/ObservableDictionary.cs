@@ -27,9 +27,9 @@ namespace BRARETEC.Collections
 
         new public void Remove(TKey obj)
         {
-            TryGetValue(obj, out TValue value);
+            bool found = TryGetValue(obj, out TValue value);
             base.Remove(obj) ;
-            if (CollectionChanged != null)
+            if (found && CollectionChanged != null)
             {
                 CollectionChanged(this, new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Remove, new KeyValuePair<TKey, TValue>(obj, value)));
             }

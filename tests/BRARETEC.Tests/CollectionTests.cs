@@ -38,6 +38,7 @@ namespace BRARETEC.Tests
 
             dictionary.Add("a", 1);
             dictionary.Remove("a");
+            dictionary.Remove("zz");
 
             Assert.Empty(dictionary);
             Assert.Equal(new[] { "Add [a, 1]", "Remove [a, 1]" }, events);
