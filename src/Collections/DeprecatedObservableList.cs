@@ -224,6 +224,16 @@ namespace BRARETEC.Collections
 
         }
 
+        /// <summary>
+        /// The Reset that Clear raises carries no old items, so the item handlers are detached
+        /// here, by Dispose, before the items go.
+        /// </summary>
+        protected override void ClearItems()
+        {
+            CheckReentrancy();
+            this.Dispose();
+            base.ClearItems();
+        }
 
 
 

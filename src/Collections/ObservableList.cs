@@ -181,9 +181,9 @@ namespace BRARETEC.Collections
             set
             {
                 T item;
-                // Any failed check makes the setter return with no change and no exception. This
-                // covers a read-only list, a bad index, reentrancy, and index == Count, which
-                // passes CheckIndex but fails in the getter.
+                // Any failed check throws and leaves the list unchanged. This covers a read-only
+                // list, a bad index, reentrancy, and index == Count, which passes CheckIndex but
+                // fails in the getter.
                 try
                 {
                     CheckIsReadOnly();
@@ -196,7 +196,7 @@ namespace BRARETEC.Collections
                 }
                 catch (Exception)
                 {
-                    return;
+                    throw;
                 }
                 _itemsLock.EnterWriteLock();
                 try
@@ -390,13 +390,14 @@ namespace BRARETEC.Collections
                                     }
                                 }
                             }
-                            else if (dispatcher != null && dispatcher.CheckAccess())
+                            else if (dispatcher != null && dispatcher.CheckAccess() && currentDispatcher != null)
                             {
                                 // Dispatcher.CurrentDispatcher creates a dispatcher for the
                                 // calling thread if it has none, so the check above passes on any
                                 // thread. Handlers whose target is not a DispatcherObject are then
                                 // posted to the application dispatcher at Background priority and
-                                // run after this method has returned.
+                                // run after this method has returned. Without an application they
+                                // run at once on this thread.
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                                 {
                                     try
@@ -457,7 +458,7 @@ namespace BRARETEC.Collections
                 using (BlockReentrancy())
                 {
                     var dispatcher = Dispatcher.CurrentDispatcher;
-                    var currentDispatcher = Application.Current.Dispatcher;
+                    var currentDispatcher = Application.Current?.Dispatcher;
                     foreach (Delegate k in eh.GetInvocationList())
                     {
                         var nh = (NotifyCollectionChangedParameterizedEventHandler)k;
@@ -503,7 +504,7 @@ namespace BRARETEC.Collections
                                 }
 
                             }
-                            else if (dispatcher.CheckAccess())
+                            else if (dispatcher.CheckAccess() && currentDispatcher != null)
                             {
                                 Application.Current.Dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                                 {
@@ -520,7 +521,7 @@ namespace BRARETEC.Collections
                             }
                             else
                             {
-                                if (currentDispatcher.CheckAccess())
+                                if (currentDispatcher == null || currentDispatcher.CheckAccess())
                                 {
                                     nh(this, e);
                                 }
@@ -601,14 +602,18 @@ namespace BRARETEC.Collections
         {
 
             // Example: [a, b, c, d] with MoveItem(0, 2) removes a, giving [b, c, d], then inserts
-            // at 2, giving [b, c, a, d]. newIndex counts positions after the removal, and only
-            // oldIndex is checked.
+            // at 2, giving [b, c, a, d]. newIndex counts positions after the removal, so it must be
+            // below Count.
             _itemsLock.EnterWriteLock();
             T item;
             try
             {
                 CheckIsReadOnly();
                 CheckIndex(oldIndex);
+                if (newIndex < 0 || newIndex >= _items.Count)
+                {
+                    throw new ArgumentOutOfRangeException("newIndex");
+                }
                 CheckReentrancy();
                 item = _items[oldIndex];
                 _items.RemoveAt(oldIndex);
@@ -861,8 +866,9 @@ namespace BRARETEC.Collections
                             {
                                 isync.Invoke(nh, new object[] { this, e });
                             }
-                            catch (Exception)
+                            catch (Exception er)
                             {
+                                ExceptionHandler.HandleException(er, "Invoker Error 1", this);
                             }
                             continue;
                         }
@@ -886,8 +892,9 @@ namespace BRARETEC.Collections
                                                 var ex = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
                                                 nh(this, ex);
                                             }
-                                            catch (Exception)
+                                            catch (Exception er)
                                             {
+                                                ExceptionHandler.HandleException(er, "Invoker Error 2", this);
                                             }
                                         }
                                         ));
@@ -895,9 +902,11 @@ namespace BRARETEC.Collections
                                 }
 
                             }
-                            else if (dispatcher != null && dispatcher.CheckAccess())
+                            else if (dispatcher != null && dispatcher.CheckAccess() && currentDispatcher != null)
                             {
-                                dispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
+                                // As in OnCollectionChanged: a dispatcher made for a worker thread
+                                // never runs, so the call goes to the application dispatcher.
+                                currentDispatcher.BeginInvoke(DispatcherPriority.Background, new Action(() =>
                                 {
                                     nh(this, e);
                                 }
@@ -923,8 +932,9 @@ namespace BRARETEC.Collections
                                 }
                             }
                         }
-                        catch (Exception)
+                        catch (Exception exx)
                         {
+                            ExceptionHandler.HandleException(exx, "Invoker Error 5", this);
                         }
                     }
 
@@ -1027,6 +1037,7 @@ namespace BRARETEC.Collections
             }
             catch (Exception)
             {
+                throw;
             }
             try
             {
@@ -1534,11 +1545,11 @@ namespace BRARETEC.Collections
             public bool Busy => _busyCount > 0;
             public void Dispose()
             {
-                _busyCount--;
+                Interlocked.Decrement(ref _busyCount);
             }
             public void Enter()
             {
-                _busyCount++;
+                Interlocked.Increment(ref _busyCount);
             }
             int _busyCount;
         }

@@ -286,12 +286,13 @@ namespace BRARETEC.Serialization
 			try
 			{
 				JsonSerializerSettings settings = null;
+				// t decides what is created: type names in the text are not followed.
 				if (advancedSettings)
 				{
 					settings = new JsonSerializerSettings()
 					{
 						TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Full,
-						TypeNameHandling = Newtonsoft.Json.TypeNameHandling.All,
+						TypeNameHandling = Newtonsoft.Json.TypeNameHandling.None,
 						Formatting = Newtonsoft.Json.Formatting.Indented,
 						ReferenceLoopHandling = Newtonsoft.Json.ReferenceLoopHandling.Serialize,
 						PreserveReferencesHandling = Newtonsoft.Json.PreserveReferencesHandling.All,
@@ -303,7 +304,7 @@ namespace BRARETEC.Serialization
 					settings = new JsonSerializerSettings()
 					{
 						TypeNameAssemblyFormat = System.Runtime.Serialization.Formatters.FormatterAssemblyStyle.Simple,
-						TypeNameHandling = Newtonsoft.Json.TypeNameHandling.All,
+						TypeNameHandling = Newtonsoft.Json.TypeNameHandling.None,
 						Formatting = Newtonsoft.Json.Formatting.None,
 					};
 				}
@@ -481,7 +482,7 @@ namespace BRARETEC.Serialization
 		{
 			try
 			{
-				using (StreamWriter wr = new StreamWriter(s, encoding))
+				using (StreamWriter wr = new StreamWriter(s, encoding, 1024, true))
 				{
 					wr.Write(data);
 				}
@@ -505,7 +506,7 @@ namespace BRARETEC.Serialization
 			try
 			{
 				string jsonString = JsonConvert.SerializeObject(data, settings);
-				using (StreamWriter wr = new StreamWriter(s, encoding))
+				using (StreamWriter wr = new StreamWriter(s, encoding, 1024, true))
 				{
 					wr.Write(jsonString);
 				}
@@ -576,7 +577,7 @@ namespace BRARETEC.Serialization
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(t);
-				using (StreamWriter wr = new StreamWriter(s, encoding))
+				using (StreamWriter wr = new StreamWriter(s, encoding, 1024, true))
 				{
 					xs.Serialize(wr, data);
 				}

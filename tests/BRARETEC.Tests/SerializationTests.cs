@@ -59,6 +59,13 @@ namespace BRARETEC.Tests
         }
 
         [Fact]
+        public void JsonCreatesTheGivenTypeNotTypeNamesInTheText()
+        {
+            byte[] json = Encoding.UTF8.GetBytes("{\"$type\":\"BRARETEC.Tests.Sample, BRARETEC.Tests\",\"Name\":\"x\"}");
+            Assert.IsNotType<Sample>(_serializer.Deserialize(json, SerializationMode.Json, typeof(object)));
+        }
+
+        [Fact]
         public void InvalidDataGivesTheFallback()
         {
             byte[] junk = Encoding.ASCII.GetBytes("not serialized");
@@ -75,7 +82,7 @@ namespace BRARETEC.Tests
             var done = new ManualResetEventSlim();
             Stream written = null;
             var stream = new MemoryStream();
-            _serializer.BeginSerialize(stream, new Sample { Name = "async", Count = 7 }, SerializationMode.Binary, typeof(Sample), r =>
+            _serializer.BeginSerialize(stream, new Sample { Name = "async", Count = 7 }, SerializationMode.Json, typeof(Sample), r =>
             {
                 written = _serializer.EndSerialize(r);
                 done.Set();
@@ -86,7 +93,7 @@ namespace BRARETEC.Tests
             done.Reset();
             object read = null;
             stream.Position = 0;
-            _serializer.BeginDeserialize(stream, SerializationMode.Binary, typeof(Sample), r =>
+            _serializer.BeginDeserialize(stream, SerializationMode.Json, typeof(Sample), r =>
             {
                 read = _serializer.EndDeserialize(r);
                 done.Set();
