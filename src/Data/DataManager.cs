@@ -42,26 +42,24 @@ namespace BRARETEC.Data {
         }
 
         /// <summary>
-        /// Shared by every CreateConnectionString call and cleared at its start, so each result
-        /// holds only the keys of that call.
-        /// </summary>
-        private static DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
-
-        /// <summary>
-        /// Returns null for null settings instead of throwing.
+        /// Returns null for null settings, or a provider that is not registered, instead of throwing.
         /// </summary>
         public static DbConnection CreateConnection(DataBaseSettings settings) {
             if (settings == null) {
                 return null;
             }
-            DbConnection conn = GetProviderFactory(settings.Type).CreateConnection();
-            conn.ConnectionString = settings.ConnectionString;
+            DbConnection conn = GetProviderFactory(settings.Type)?.CreateConnection();
+            if (conn != null) {
+                conn.ConnectionString = settings.ConnectionString;
+            }
             return conn;
         }
 
         public static DbConnection CreateConnection(DBType type, string connectionstring) {
-            DbConnection conn = GetProviderFactory(type).CreateConnection();
-            conn.ConnectionString = connectionstring;
+            DbConnection conn = GetProviderFactory(type)?.CreateConnection();
+            if (conn != null) {
+                conn.ConnectionString = connectionstring;
+            }
             return conn;
         }
 
@@ -92,11 +90,11 @@ namespace BRARETEC.Data {
         /// can be passed as empty strings.
         /// </summary>
         public static string CreateConnectionString(string server, string database, string port, string provider, string datasource, string initialcatalog, string user, string password) {
-            builder.Clear();
+            DbConnectionStringBuilder builder = new DbConnectionStringBuilder();
             if (provider != "") {
                 builder["Provider"] = provider;
             }
-            if (datasource != null) {
+            if (datasource != "") {
                 builder["Data Source"] = datasource;
             }
             if (initialcatalog != "") {

@@ -75,7 +75,7 @@ namespace BRARETEC.Logging
 		/// </summary>
 		public void Close()
 		{
-			_writer.Close();
+			_writer?.Close();
 		}
 
 		/// <summary>
@@ -83,6 +83,8 @@ namespace BRARETEC.Logging
 		/// </summary>
 		public void Dispose()
 		{
+			foreach (ILogSource source in _loggedobjects.ToArray())
+				this.RemoveLogSource(source);
 			this.Close();
 			_writer = null;
 		}
@@ -123,6 +125,7 @@ namespace BRARETEC.Logging
 			}
 			catch(Exception exc)
 			{
+				_writer = null;
 				ExceptionHandler.HandleException(exc, "Error while opening Logfile", this);
 			}
 			
@@ -219,7 +222,7 @@ namespace BRARETEC.Logging
 
 		private void Write(DateTime timestamp, LogLevel level, string message, bool write)
 		{
-			if (write && level >= this.MinimalWriteLogLevel)
+			if (write && level <= this.MinimalWriteLogLevel)
 			{
 				this.Write(timestamp.ToString("HH:mm:ss.ffff") + " " + level.ToString() + ": " + message);
 			}

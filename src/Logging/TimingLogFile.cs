@@ -64,7 +64,7 @@ namespace BRARETEC.Logging
 		/// </summary>
 		public void Close()
 		{
-			_writer.Close();
+			_writer?.Close();
 		}
 
 		/// <summary>
@@ -101,6 +101,7 @@ namespace BRARETEC.Logging
 			}
 			catch(Exception exc)
 			{
+				_writer = null;
 				ExceptionHandler.HandleException(exc, "Error while opening Logfile", this);
 			}
 			

@@ -36,22 +36,25 @@ namespace BRARETEC.SportTime
         private void TickTimer_Elapsed(object sender, ElapsedEventArgs e)
         {
             // Advances at most one tenth per timer event, so after a delay of several tenths the
-            // count catches up over the following events rather than all at once.
-            if (_stopwatch.Elapsed >= _nextTickSpan)
+            // count catches up over the following events rather than all at once. Events that
+            // overlap on pool threads take their turn.
+            lock (_tickTimer)
             {
-                _nextTickSpan += _tickIncrementSpan;
+                if (_stopwatch.Elapsed >= _nextTickSpan)
+                {
+                    _nextTickSpan += _tickIncrementSpan;
 
-                // Changes RunningTime in place, so the same instance is handed to every Tick
-                // handler.
-                RunningTime.AddTenthInternal();
+                    // Changes RunningTime in place, so the same instance is handed to every Tick
+                    // handler.
+                    RunningTime.AddTenthInternal();
 
-                Tick?.Invoke(RunningTime);
+                    Tick?.Invoke(RunningTime);
+                }
             }
         }
 
         /// <summary>
-        /// Calling Start while running keeps the stopwatch elapsed time and restarts the count from
-        /// the new offset.
+        /// Calling Start while running restarts the stopwatch and the count from the new offset.
         /// </summary>
         public void Start(SportTime offset)
         {
@@ -68,7 +71,7 @@ namespace BRARETEC.SportTime
             var offsetTickReminder = offset - offset.PrecisionTenth;
             var nextTickTime = SportTime.FromMilliseconds(100d) - offsetTickReminder;
 
-            _stopwatch.Start();
+            _stopwatch.Restart();
             // On an exact tenth the remainder is zero, so the first tick comes after a full tenth.
             _nextTickSpan = nextTickTime.Ticks > 0 ? nextTickTime.BaseSpan : _tickIncrementSpan;
             OffsetTime = offset;

@@ -1083,8 +1083,7 @@ namespace BRARETEC.SportTime {
 			}
 
 
-			// Only tenth, hundredth and thousandth precision add digits. Finer precisions append
-			// the separator alone.
+			// Each precision adds its number of fraction digits.
 			if (p > Precision.s) {
 				ts.Append(seperator);
 				switch (p) {
@@ -1099,6 +1098,9 @@ namespace BRARETEC.SportTime {
 						ts.Append(Math.Abs(Tenths).ToString());
 						ts.Append(Math.Abs(Hundreths).ToString());
 						ts.Append(Math.Abs(Thousandths).ToString());
+						break;
+					default:
+						ts.Append(GetFractionalString(this, p));
 						break;
 				}
 			}
@@ -1193,11 +1195,10 @@ namespace BRARETEC.SportTime {
 
 			string normalized = timestring.Trim();
 			
-			// Replacement starts from the untrimmed input whenever the culture's decimal separator
-			// is present, so the Trim above has no effect in that case. Under a culture whose
-			// separator is ".", the replacement leaves the string unchanged.
-			if (timestring.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)) {
-				normalized = timestring.Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ConstSeperatorSecondsFractions);
+			// The culture's decimal separator becomes ".". Under a culture whose separator is ".",
+			// the replacement leaves the string unchanged.
+			if (normalized.Contains(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator)) {
+				normalized = normalized.Replace(System.Globalization.CultureInfo.CurrentCulture.NumberFormat.NumberDecimalSeparator, ConstSeperatorSecondsFractions);
 			}
 
 			// The order matters. A plain number such as "75" also matches the clock pattern, so it
@@ -1280,6 +1281,9 @@ namespace BRARETEC.SportTime {
 				t = t * 100;
 			} else if (p == Precision.h) {
 				t = t * 10;
+			} else if (p > Precision.th) {
+				// Digits finer than milliseconds are dropped.
+				t = t / (int)Math.Pow(10, (int)p - 3);
 			}
 
 			// With the example above, cs = 300 and t = 1222. The variable format then takes two

@@ -19,8 +19,7 @@ namespace BRARETEC.Tests
         {
             Assert.Equal("User Id=user;Password=pw;Server=srv;DataBase=db;Port=3306", DataManager.CreateConnectionString("srv", "db", "3306", "", null, "", "user", "pw"));
             Assert.Equal("Provider=prov;Data Source=file;Initial Catalog=cat", DataManager.CreateConnectionString("", "", "", "prov", "file", "cat", "", ""));
-            // The data source is checked against null, so an empty one is written too.
-            Assert.Equal("Data Source=", DataManager.CreateConnectionString("", "", "", "", "", "", "", ""));
+            Assert.Equal("", DataManager.CreateConnectionString("", "", "", "", "", "", "", ""));
         }
 
         [Fact]

@@ -30,23 +30,21 @@ namespace BRARETEC.Tests
         [Fact]
         public void LogFileWritesEntriesFromItsThresholdOnAndRaisesLogForAll()
         {
-            var log = new LogFile(null, _folder, "app");
+            var log = new LogFile(null, _folder, "app", LogLevel.Warning);
             var raised = new List<LogLevel>();
             log.Log += (t, level, message) => raised.Add(level);
 
             log.DoLog(LogLevel.Error, "error entry");
             log.DoLog(LogLevel.Information, "information entry");
-            log.DoLog(LogLevel.Debug, "debug entry");
             log.DoLog(new DateTime(2026, 1, 1, 8, 30, 0), LogLevel.Warning, "warning entry");
             log.DoLog(LogLevel.Warning, "not written", false);
             log.Dispose();
 
             string[] lines = Lines(log.FullFileName);
-            Assert.Equal(4, lines.Length);
+            Assert.Equal(3, lines.Length);
             Assert.EndsWith(" Error: error entry", lines[1]);
-            Assert.EndsWith(" Information: information entry", lines[2]);
-            Assert.Equal("08:30:00.0000 Warning: warning entry", lines[3]);
-            Assert.Equal(new[] { LogLevel.Error, LogLevel.Information, LogLevel.Debug, LogLevel.Warning, LogLevel.Warning }, raised.ToArray());
+            Assert.Equal("08:30:00.0000 Warning: warning entry", lines[2]);
+            Assert.Equal(new[] { LogLevel.Error, LogLevel.Information, LogLevel.Warning, LogLevel.Warning }, raised.ToArray());
         }
 
         [Fact]
@@ -55,15 +53,15 @@ namespace BRARETEC.Tests
             var log = new LogFile(null, _folder, "sink");
             var source = new LogFile(null, _folder, "source");
             log.AddLogSource(source);
-            source.DoLog(LogLevel.Warning, "from source");
+            source.DoLog(LogLevel.Error, "from source");
             log.RemoveLogSource(source);
-            source.DoLog(LogLevel.Warning, "after removal");
+            source.DoLog(LogLevel.Error, "after removal");
             log.Dispose();
             source.Dispose();
 
             string[] lines = Lines(log.FullFileName);
             Assert.Equal(2, lines.Length);
-            Assert.EndsWith(" Warning: from source", lines[1]);
+            Assert.EndsWith(" Error: from source", lines[1]);
         }
 
         [Fact]

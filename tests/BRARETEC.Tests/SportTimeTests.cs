@@ -15,6 +15,17 @@ namespace BRARETEC.SportTime.Tests
             Assert.Equal(-62.34, SportTime.Parse("-1:02.34").TotalSeconds, 7);
             Assert.Equal(new TimeSpan(1, 2, 3, 4), SportTime.Parse("1.02:03:04").BaseSpan);
             Assert.Equal(new TimeSpan(25, 0, 0), SportTime.Parse("25:00:00").BaseSpan);
+
+            var culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal(62.34, SportTime.Parse(" 1:02,34 ").TotalSeconds, 7);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]
@@ -31,6 +42,7 @@ namespace BRARETEC.SportTime.Tests
             Assert.Equal(new TimeSpan(0, 0, 0, 1222, 300), SportTime.ParseUnformatted("12223", Precision.t, TimeFormat.SecondsMinutesHoursFixed).BaseSpan);
             Assert.Equal(new TimeSpan(0, 0, 12, 22, 300).Negate(), SportTime.ParseUnformatted("-12:22.3", Precision.t).BaseSpan);
             Assert.Equal(TimeSpan.Zero, SportTime.ParseUnformatted("", Precision.t).BaseSpan);
+            Assert.Equal(new TimeSpan(0, 0, 1, 23, 456), SportTime.ParseUnformatted("1234567", Precision.tenthousandth).BaseSpan);
         }
 
         [Fact]
@@ -95,8 +107,7 @@ namespace BRARETEC.SportTime.Tests
             Assert.Equal("62,3", Race.GetFormattedString(Precision.t, ",", TimeFormat.OnlySeconds));
             Assert.Equal("13:05:09.250", Day.GetFormattedString(Precision.th));
             Assert.Equal("-1:02.3", Race.Negate().GetFormattedString(Precision.t, true));
-            // Precisions finer than thousandths append the separator alone.
-            Assert.Equal("1:02.", Race.GetFormattedString(Precision.tenthousandth));
+            Assert.Equal("1:02.3400", Race.GetFormattedString(Precision.tenthousandth));
         }
 
         [Fact]
@@ -225,6 +236,12 @@ namespace BRARETEC.SportTime.Tests
             Assert.Equal(SportTime.FromSeconds(12.3), ticks[0]);
             Assert.True(second.Wait(TimeSpan.FromSeconds(10)));
             Assert.Equal(SportTime.FromSeconds(12.4), ticks[1]);
+
+            // A second Start counts from its own offset at the normal rate.
+            Thread.Sleep(1000);
+            generator.Start(SportTime.Zero);
+            Thread.Sleep(300);
+            Assert.True(generator.RunningTime < SportTime.FromSeconds(0.8));
 
             generator.Stop();
             Assert.False(generator.IsRunning);
