@@ -14,8 +14,8 @@ namespace BRARETEC.CsvFile {
         public char Delimiter {
             // Reads and writes go through SpecialChars, so the array always holds the current
             // delimiter and quote for scanning.
-            get => SpecialChars[0];
-            set => SpecialChars[0] = value;
+            get => SpecialChars[DelimiterIndex];
+            set => SpecialChars[DelimiterIndex] = value;
         }
 
         /// <summary>
@@ -28,8 +28,8 @@ namespace BRARETEC.CsvFile {
         ///     </para>
         /// </remarks>
         public char Quote {
-            get => SpecialChars[1];
-            set => SpecialChars[1] = value;
+            get => SpecialChars[QuoteIndex];
+            set => SpecialChars[QuoteIndex] = value;
         }
 
         /// <summary>
