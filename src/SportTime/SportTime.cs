@@ -1052,9 +1052,8 @@ namespace BRARETEC.SportTime {
 		public string GetFormattedString(Precision p, string seperator, TimeFormat f) {
 			StringBuilder ts = new StringBuilder();
 
-			// Both sides of this test compare against the same value. The fixed format pads every
-			// field to two digits and ignores days.
-			if (f == TimeFormat.SecondsMinutesHoursFixed || f == TimeFormat.SecondsMinutesHoursFixed) {
+			// The fixed format pads every field to two digits and ignores days.
+			if (f == TimeFormat.SecondsMinutesHoursFixed) {
 				ts.Append(string.Format("{0:00}" + ConstSeperatorHoursMinutes + "{1:00}" + ConstSeperatorMinutesSeconds + "{2:00}" , Math.Abs(Hours),Math.Abs(Minutes), Math.Abs(Seconds)));
 			} else if (f == TimeFormat.SecondsMinutesHoursVariable) {
 
@@ -1272,7 +1271,7 @@ namespace BRARETEC.SportTime {
 			// overflow silently.
 			int t = Convert.ToInt32(s);
 
-			int y = 0, hr = 0, mn = 0, sc = 0, cs = 0;
+			int days = 0, hr = 0, mn = 0, sc = 0, ms = 0;
 
 			//adjust for non millisecond precision levels
 			if (p == Precision.s) {
@@ -1286,10 +1285,10 @@ namespace BRARETEC.SportTime {
 				t = t / (int)Math.Pow(10, (int)p - 3);
 			}
 
-			// With the example above, cs = 300 and t = 1222. The variable format then takes two
+			// With the example above, ms = 300 and t = 1222. The variable format then takes two
 			// digits each for seconds (22), minutes (12) and hours, and any remainder becomes
 			// days. The fixed format puts every remaining whole second into seconds.
-			cs = t % 1000;
+			ms = t % 1000;
 			t /= 1000;
 
 			if (f == TimeFormat.SecondsMinutesHoursFixed) {
@@ -1301,13 +1300,13 @@ namespace BRARETEC.SportTime {
 				t /= 100;
 				hr = t % 100;
 				t /= 100;
-				y = t;
+				days = t;
 			}
 
 			if (isNegative) {
-				return new SportTime(y, hr, mn, sc, cs).Negate();
+				return new SportTime(days, hr, mn, sc, ms).Negate();
 			}
-			return new SportTime(y, hr, mn, sc, cs);
+			return new SportTime(days, hr, mn, sc, ms);
 		}
 
 		/// <summary>
@@ -1352,11 +1351,11 @@ namespace BRARETEC.SportTime {
 				timestring = timestring.TrimStart('+', '-');
 			}
 
-			int indexOfComma = timestring.IndexOf('.');
-			if (indexOfComma >= 0) {
-				seconds = timestring.Substring(0, indexOfComma);
-				if (indexOfComma + 1 < timestring.Length) {
-					fraction = timestring.Substring(indexOfComma + 1);
+			int indexOfPoint = timestring.IndexOf('.');
+			if (indexOfPoint >= 0) {
+				seconds = timestring.Substring(0, indexOfPoint);
+				if (indexOfPoint + 1 < timestring.Length) {
+					fraction = timestring.Substring(indexOfPoint + 1);
 				}
 			} else {
 				seconds = timestring;
@@ -1418,7 +1417,7 @@ namespace BRARETEC.SportTime {
 
 			//format {ss}.{fraction}
 			string seconds = "";
-			List<string> unseconds = new List<string>();
+			List<string> fields = new List<string>();
 			string fraction = "0";
 			if (timestring.StartsWith("-") || timestring.StartsWith("+")) {
 				if (timestring.Substring(0, 1) == "-") {
@@ -1440,36 +1439,36 @@ namespace BRARETEC.SportTime {
 			} else {
 				seconds = timestring;
 			}
-			unseconds = seconds.Split(':', '.').ToList();
+			fields = seconds.Split(':', '.').ToList();
 
 			// Missing leading fields are filled with "00" so the parse below always sees at least
 			// hours, minutes and seconds. For example, "3:07" becomes ["00","3","07"].
-			while (unseconds.Count < 3) {
-				unseconds.Insert(0, "00");
+			while (fields.Count < 3) {
+				fields.Insert(0, "00");
 			}
 
 			try {
-				long tkx = 0;
+				long ticks = 0;
 				// Four fields mean days.hours:minutes:seconds, and they are rebuilt in the form
 				// TimeSpan.Parse expects.
-				if (unseconds.Count > 3) {
+				if (fields.Count > 3) {
 					// The fraction is added after TimeSpan parsing, so its ticks always carry the
 					// sign set by isNegative below.
-					tkx = TimeSpan.Parse(unseconds[0] + "." + unseconds[1] + ConstSeperatorHoursMinutes + unseconds[2] + ConstSeperatorMinutesSeconds + unseconds[3]).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
-				} else if (int.Parse(unseconds[0]) > 23) {
+					ticks = TimeSpan.Parse(fields[0] + "." + fields[1] + ConstSeperatorHoursMinutes + fields[2] + ConstSeperatorMinutesSeconds + fields[3]).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
+				} else if (int.Parse(fields[0]) > 23) {
 					//hours beyond a day are kept as hours
-					tkx = new TimeSpan(int.Parse(unseconds[0]), int.Parse(unseconds[1]), int.Parse(unseconds[2])).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
+					ticks = new TimeSpan(int.Parse(fields[0]), int.Parse(fields[1]), int.Parse(fields[2])).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
 				} else {
 					// TimeSpan.Parse reads "h:m:s" as hours, minutes and seconds, and the
 					// separators come from the constants above. The fraction ticks are added
 					// separately because the fraction was split off before parsing.
-					tkx = TimeSpan.Parse(unseconds[0] + ConstSeperatorHoursMinutes + unseconds[1] + ConstSeperatorMinutesSeconds + unseconds[2]).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
+					ticks = TimeSpan.Parse(fields[0] + ConstSeperatorHoursMinutes + fields[1] + ConstSeperatorMinutesSeconds + fields[2]).Ticks + long.Parse(fraction.PadRight(TIMESPAN_SIZE, '0'));
 				}
 
 				if (isNegative) {
-					return new SportTime(new TimeSpan(tkx).Negate());
+					return new SportTime(new TimeSpan(ticks).Negate());
 				} else {
-					return new SportTime(tkx);
+					return new SportTime(ticks);
 				}
 			} catch (Exception exc) {
 				SportTime result = new SportTime();
