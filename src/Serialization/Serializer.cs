@@ -67,8 +67,7 @@ namespace BRARETEC.Serialization
 			DeserializeInformation info = (DeserializeInformation)result.AsyncState;
 			if (info == null)
 				return null;
-			object data = info.Del.EndInvoke(result);
-			return data;
+			return info.Del.EndInvoke(result);
 		}
 
 		public Stream EndSerialize(IAsyncResult result)
@@ -157,8 +156,7 @@ namespace BRARETEC.Serialization
 			try
 			{
 				DataContractSerializer dcs = new DataContractSerializer(t, knowtypes);
-				object res = dcs.ReadObject(s);
-				return res;
+				return dcs.ReadObject(s);
 			}
 			catch (Exception e)
 			{
@@ -172,8 +170,7 @@ namespace BRARETEC.Serialization
 			try
 			{
 				MemoryStream s = new MemoryStream(data);
-				var result = this.DeserializeDataEncoded(s, encoding);
-				return result;
+				return this.DeserializeDataEncoded(s, encoding);
 			}
 			catch (Exception e)
 			{
@@ -187,9 +184,9 @@ namespace BRARETEC.Serialization
 			try
 			{
 				string result;
-				using (StreamReader wr = new StreamReader(s, encoding))
+				using (StreamReader reader = new StreamReader(s, encoding))
 				{
-					result = wr.ReadToEnd();
+					result = reader.ReadToEnd();
 				}
 				return result;
 			}
@@ -202,8 +199,7 @@ namespace BRARETEC.Serialization
 
 		public object DeserializeDataJson(string s, JsonSerializerSettings settings)
 		{
-			var data = JsonConvert.DeserializeObject(s, settings);
-			return data;
+			return JsonConvert.DeserializeObject(s, settings);
 		}
 
 		public object DeserializeDataJson(Stream s, JsonSerializerSettings settings)
@@ -211,12 +207,11 @@ namespace BRARETEC.Serialization
 			try
 			{
 				string data = "";
-				using (StreamReader wr = new StreamReader(s, JsonDefaultEncoding))
+				using (StreamReader reader = new StreamReader(s, JsonDefaultEncoding))
 				{
-					data = wr.ReadToEnd();
+					data = reader.ReadToEnd();
 				}
-				var result = JsonConvert.DeserializeObject(data, settings);
-				return result;
+				return JsonConvert.DeserializeObject(data, settings);
 			}
 			catch (Exception e)
 			{
@@ -252,8 +247,7 @@ namespace BRARETEC.Serialization
 					};
 				}
 
-				var data = this.DeserializeDataJson(s, settings);
-				return data;
+				return this.DeserializeDataJson(s, settings);
 			}
 			catch (Exception e)
 			{
@@ -267,12 +261,11 @@ namespace BRARETEC.Serialization
 			try
 			{
 				string data = "";
-				using (StreamReader wr = new StreamReader(s, JsonDefaultEncoding))
+				using (StreamReader reader = new StreamReader(s, JsonDefaultEncoding))
 				{
-					data = wr.ReadToEnd();
+					data = reader.ReadToEnd();
 				}
-				var result = JsonConvert.DeserializeObject(data, t, settings);
-				return result;
+				return JsonConvert.DeserializeObject(data, t, settings);
 			}
 			catch (Exception e)
 			{
@@ -309,8 +302,7 @@ namespace BRARETEC.Serialization
 					};
 				}
 
-				var data = this.DeserializeDataJson(s, t, settings);
-				return data;
+				return this.DeserializeDataJson(s, t, settings);
 			}
 			catch (Exception e)
 			{
@@ -330,8 +322,8 @@ namespace BRARETEC.Serialization
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(t);
-				StreamReader wr = new StreamReader(s, Encoding.Default);
-				return xs.Deserialize(wr);
+				StreamReader reader = new StreamReader(s, Encoding.Default);
+				return xs.Deserialize(reader);
 			}
 			catch (Exception e)
 			{
@@ -345,7 +337,6 @@ namespace BRARETEC.Serialization
 		{
 			try
 			{
-				XmlSerializer xs = new XmlSerializer(t);
 				MemoryStream s = new MemoryStream(data);
 				return this.DeserializeDataXML(s, t, Encoding.Default);
 			}
@@ -361,8 +352,8 @@ namespace BRARETEC.Serialization
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(t);
-				StreamReader wr = new StreamReader(s, encoding);
-				return xs.Deserialize(wr);
+				StreamReader reader = new StreamReader(s, encoding);
+				return xs.Deserialize(reader);
 			}
 			catch (Exception e)
 			{
@@ -375,7 +366,6 @@ namespace BRARETEC.Serialization
 		{
 			try
 			{
-				XmlSerializer xs = new XmlSerializer(t);
 				MemoryStream s = new MemoryStream(data);
 				return this.DeserializeDataXML(s, t, encoding);
 			}
@@ -391,8 +381,8 @@ namespace BRARETEC.Serialization
 			try
 			{
 				XmlSerializer xs = new XmlSerializer(t, xmlextratypes.ToArray());
-				StreamReader wr = new StreamReader(s, encoding);
-				return xs.Deserialize(wr);
+				StreamReader reader = new StreamReader(s, encoding);
+				return xs.Deserialize(reader);
 			}
 			catch (Exception e)
 			{
@@ -551,8 +541,7 @@ namespace BRARETEC.Serialization
 						Formatting = Newtonsoft.Json.Formatting.None,
 					};
 				}
-				var result = this.SerializeDataJson(s, data, encoding, settings);
-				return result;
+				return this.SerializeDataJson(s, data, encoding, settings);
 			}
 			catch (Exception e)
 			{
