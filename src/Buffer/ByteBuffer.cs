@@ -66,8 +66,7 @@ namespace BRARETEC.Buffer {
             // When no signature is found, everything stays buffered and keeps growing until one
             // arrives.
             if (found) {
-                byte[] newbuffer = GetBufferSequence(_buffer, segmentend, _buffer.Length - segmentend);
-                _buffer = newbuffer;
+                _buffer = GetBufferSequence(_buffer, segmentend, _buffer.Length - segmentend);
             }
 
             return completedcmds;
@@ -84,19 +83,19 @@ namespace BRARETEC.Buffer {
                 return plain;
             List<byte[]> clean = new List<byte[]>();
             int p = Settings.StartSignature.Count();
-            foreach (byte[] str in plain) {
-                var ss = FindSequence(str, Settings.StartSignature.ToArray(), 0);
+            foreach (byte[] frame in plain) {
+                var ss = FindSequence(frame, Settings.StartSignature.ToArray(), 0);
                 if (ss.Any()) {
                     if (ss[0] == 0) {
                         if (Settings.CutOffSignature)
-                            clean.Add(GetBufferSequence(str, p, str.Length - p));
+                            clean.Add(GetBufferSequence(frame, p, frame.Length - p));
                         else
-                            clean.Add(str);
+                            clean.Add(frame);
                     } else {
                         if (Settings.CutOffSignature)
-                            clean.Add(GetBufferSequence(str, ss[0] + p, str.Length - ss[0] - p));
+                            clean.Add(GetBufferSequence(frame, ss[0] + p, frame.Length - ss[0] - p));
                         else
-                            clean.Add(GetBufferSequence(str, ss[0], str.Length - ss[0]));
+                            clean.Add(GetBufferSequence(frame, ss[0], frame.Length - ss[0]));
                     }
 
                 }
@@ -204,9 +203,9 @@ namespace BRARETEC.Buffer {
         /// Copies length bytes starting at position. The range must lie within data.
         /// </summary>
         public static byte[] GetBufferSequence(byte[] data, int position, int length) {
-            byte[] buffer2 = new byte[length];
-            System.Buffer.BlockCopy(data, position, buffer2, 0, length);
-            return buffer2;
+            byte[] sequence = new byte[length];
+            System.Buffer.BlockCopy(data, position, sequence, 0, length);
+            return sequence;
         }
 
         /// <summary>
@@ -217,16 +216,14 @@ namespace BRARETEC.Buffer {
             byte[] d = new byte[dest.Length + count];
             System.Buffer.BlockCopy(dest, 0, d, 0, dest.Length);
             System.Buffer.BlockCopy(arr, 0, d, dest.Length, count);
-            dest = d;
-            return dest;
+            return d;
         }
 
         public static byte[] PrependBytes(byte[] dest, byte[] arr, int count) {
             byte[] d = new byte[dest.Length + count];
             System.Buffer.BlockCopy(arr, 0, d, 0, count);
             System.Buffer.BlockCopy(dest, 0, d, count, dest.Length);
-            dest = d;
-            return dest;
+            return d;
         }
 
         /// <summary>
@@ -238,13 +235,13 @@ namespace BRARETEC.Buffer {
             List<byte[]> buffers = new List<byte[]>();
             // Example: 10 bytes with segment length 4 give 3 segments of 4, 4 and 2 bytes. An
             // empty array gives none.
-            double segments = Math.Ceiling((double)arr.Length / (double)segmentlength);
+            double segments = Math.Ceiling((double)arr.Length / segmentlength);
             try {
                 for (int i = 0; i < segments; i++) {
                     int start = i * segmentlength;
                     // The last segment is shortened to the remaining bytes. segmentlength can be
                     // overwritten because no later segment needs it.
-                    if ((double)i == (segments - 1)) {
+                    if (i == segments - 1) {
                         segmentlength = arr.Length - (i * segmentlength);
                     }
                     byte[] segment = new byte[segmentlength];
