@@ -73,7 +73,7 @@ namespace BRARETEC.Collections
 
 
 
-        #endregion Declaratins
+        #endregion Declarations
 
         #region Interfaces
 
@@ -144,10 +144,6 @@ namespace BRARETEC.Collections
                     _itemsLockStore = new ReaderWriterLockSlim();
                     _itemsLock.EnterReadLock();
                 }
-                catch (Exception)
-                {
-                    throw;
-                }
                 try
                 {
                     return _items.Count;
@@ -184,20 +180,13 @@ namespace BRARETEC.Collections
                 // Any failed check throws and leaves the list unchanged. This covers a read-only
                 // list, a bad index, reentrancy, and index == Count, which passes CheckIndex but
                 // fails in the getter.
-                try
-                {
-                    CheckIsReadOnly();
-                    CheckIndex(index);
-                    CheckReentrancy();
-                    // The old value is read through the locked getter before the write lock is
-                    // taken. The lock does not allow recursion, so taking the read lock while
-                    // holding the write lock would throw.
-                    item = this[index];
-                }
-                catch (Exception)
-                {
-                    throw;
-                }
+                CheckIsReadOnly();
+                CheckIndex(index);
+                CheckReentrancy();
+                // The old value is read through the locked getter before the write lock is
+                // taken. The lock does not allow recursion, so taking the read lock while
+                // holding the write lock would throw.
+                item = this[index];
                 _itemsLock.EnterWriteLock();
                 try
                 {
@@ -378,8 +367,8 @@ namespace BRARETEC.Collections
                                         {
                                             try
                                             {
-                                                var ex = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-                                                nh(this, ex);
+                                                var reset = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
+                                                nh(this, reset);
                                             }
                                             catch (Exception er)
                                             {
@@ -491,8 +480,8 @@ namespace BRARETEC.Collections
                                         {
                                             try
                                             {
-                                                var ex = new NotifyCollectionChangedParameterizedEventArgs(NotifyCollectionChangedAction.Reset, null, null, null, null);
-                                                nh(this, ex);
+                                                var reset = new NotifyCollectionChangedParameterizedEventArgs(NotifyCollectionChangedAction.Reset, null, null, null, null);
+                                                nh(this, reset);
                                             }
                                             catch (Exception er)
                                             {
@@ -793,12 +782,11 @@ namespace BRARETEC.Collections
                     foreach (NotifyCollectionChangedEventHandler nh in eh.GetInvocationList())
                     {
                         var isync = nh.Target as ISynchronizeInvoke;
-                        var nhTarget = nh.Target;
 
                         // CollectionView targets are refreshed instead of being handed e, because
                         // WPF collection views throw on multi-item change events. Exceptions from
                         // a refresh are dropped without being reported.
-                        if (nhTarget is CollectionView cv)
+                        if (nh.Target is CollectionView cv)
                         {
                             try
                             {
@@ -889,8 +877,8 @@ namespace BRARETEC.Collections
                                         {
                                             try
                                             {
-                                                var ex = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
-                                                nh(this, ex);
+                                                var reset = new NotifyCollectionChangedEventArgs(NotifyCollectionChangedAction.Reset);
+                                                nh(this, reset);
                                             }
                                             catch (Exception er)
                                             {
@@ -1034,10 +1022,6 @@ namespace BRARETEC.Collections
             {
                 _itemsLockStore = new ReaderWriterLockSlim();
                 _itemsLock.EnterWriteLock();
-            }
-            catch (Exception)
-            {
-                throw;
             }
             try
             {
@@ -1323,7 +1307,6 @@ namespace BRARETEC.Collections
                 try
                 {
                     CheckReentrancy();
-                    var rm = _items[k];
                     _items.RemoveAt(k);
                 }
                 finally
@@ -1510,8 +1493,8 @@ namespace BRARETEC.Collections
                 {
                     throw new ArgumentOutOfRangeException("startIndex", "Index out of bounds");
                 }
-                int num = startIndex - count;
-                for (int k = startIndex; k > num; k--)
+                int stop = startIndex - count;
+                for (int k = startIndex; k > stop; k--)
                 {
                     if (match(this._items[k])) { return k; }
                 }
@@ -1525,7 +1508,7 @@ namespace BRARETEC.Collections
 
         #endregion
 
-        #endregion Custom list data methods (independent from ArrayList/NewList)
+        #endregion Custom list data methods (independent from ArrayList/List)
 
         public void Dispose()
         {
