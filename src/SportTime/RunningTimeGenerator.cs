@@ -69,7 +69,7 @@ namespace BRARETEC.SportTime
             // The first tick falls on the next whole tenth of the offset. Example: offset 12.34 s
             // leaves 0.04 s, so the first tick comes after 0.06 s and shows 12.4.
             var offsetTickRemainder = offset - offset.PrecisionTenth;
-            var nextTickTime = SportTime.FromMilliseconds(100d) - offsetTickRemainder;
+            var nextTickTime = new SportTime(_tickIncrementSpan) - offsetTickRemainder;
 
             _stopwatch.Restart();
             // On an exact tenth the remainder is zero, so the first tick comes after a full tenth.

@@ -570,12 +570,11 @@ namespace BRARETEC.SportTime {
 		}
 
 		public void AddTenthInternal() {
-			// 10^6 ticks is one tenth of a second, and 10^7 ticks below is one second. Both calls
-			// change this instance in place.
+			// 10^6 ticks is one tenth of a second. Both calls change this instance in place.
 			this.BaseSpan = this.BaseSpan.Add(new TimeSpan(1000000L));
 		}
 		public void AddSecondInternal() {
-			this.BaseSpan = this.BaseSpan.Add(new TimeSpan(10000000L));
+			this.BaseSpan = this.BaseSpan.Add(new TimeSpan(TimeSpan.TicksPerSecond));
 		}
 
 		public static SportTime operator -(SportTime t) {
