@@ -64,15 +64,15 @@ namespace BRARETEC.Collections
         {
             for (int i = 1; i < this.Count; i++)
             {
-                var revertItem = this[i];
+                var item = this[i];
                 var j = i;
                 // Strict greater-than keeps equal items in their original order.
-                while (j > 0 && comparer.Compare(this[j - 1], revertItem) > 0)
+                while (j > 0 && comparer.Compare(this[j - 1], item) > 0)
                 {
                     this[j] = this[j - 1];
                     --j;
                 }
-                this[j] = revertItem;
+                this[j] = item;
             }
         }
 
