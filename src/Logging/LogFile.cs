@@ -222,7 +222,7 @@ namespace BRARETEC.Logging
 
 		private void Write(DateTime timestamp, LogLevel level, string message, bool write)
 		{
-			if (write && level <= this.MinimalWriteLogLevel)
+			if (write && (this.MinimalWriteLogLevel == LogLevel.Debug || (level != LogLevel.Debug && level <= this.MinimalWriteLogLevel)))
 			{
 				this.Write(timestamp.ToString("HH:mm:ss.ffff") + " " + level.ToString() + ": " + message);
 			}

@@ -1,7 +1,7 @@
 namespace BRARETEC.Logging
 {
     /// <summary>
-    /// Higher numbers mean less severe, so a numeric threshold check depends on this order.
+    /// Higher numbers mean less severe, so a numeric threshold check depends on this order; Debug, the least severe, stands apart at 0.
     /// </summary>
     public enum LogLevel
     {

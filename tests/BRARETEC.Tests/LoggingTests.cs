@@ -38,13 +38,27 @@ namespace BRARETEC.Tests
             log.DoLog(LogLevel.Information, "information entry");
             log.DoLog(new DateTime(2026, 1, 1, 8, 30, 0), LogLevel.Warning, "warning entry");
             log.DoLog(LogLevel.Warning, "not written", false);
+            log.DoLog(LogLevel.Debug, "debug entry");
             log.Dispose();
 
             string[] lines = Lines(log.FullFileName);
             Assert.Equal(3, lines.Length);
             Assert.EndsWith(" Error: error entry", lines[1]);
             Assert.Equal("08:30:00.0000 Warning: warning entry", lines[2]);
-            Assert.Equal(new[] { LogLevel.Error, LogLevel.Information, LogLevel.Warning, LogLevel.Warning }, raised.ToArray());
+            Assert.Equal(new[] { LogLevel.Error, LogLevel.Information, LogLevel.Warning, LogLevel.Warning, LogLevel.Debug }, raised.ToArray());
+        }
+
+        [Fact]
+        public void LogFileAtDebugThresholdWritesEveryLevel()
+        {
+            var log = new LogFile(null, _folder, "debug", LogLevel.Debug);
+            foreach (LogLevel level in new[] { LogLevel.Error, LogLevel.Warning, LogLevel.Information, LogLevel.Debug })
+                log.DoLog(level, "entry");
+            log.Dispose();
+
+            string[] lines = Lines(log.FullFileName);
+            Assert.Equal(5, lines.Length);
+            Assert.EndsWith(" Information: entry", lines[3]);
         }
 
         [Fact]
